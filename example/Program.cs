@@ -37,8 +37,8 @@ namespace Example
             Console.WriteLine("Tipo: '" + sCFType + "' vendas=" + bVendas + " encomendas=" + bEncomendas + " compras=" + bCompras + " internos=" + bInternos + " stock=" + bStock);
             if (sMsg != "") Console.WriteLine(sMsg);
 
-            cDatabase.ERP_RunQryNoResult("CREATE TABLE ex_AllStamps (StampLin varchar(50))", out sMsg);
-            cDatabase.ERP_RunQryNoResult("CREATE TABLE ex_SerialStamps (StampLin varchar(50), Serial varchar(50))", out sMsg);
+            cDatabase.ERP_RunQryNoResult("CREATE TABLE ex_AllStamps (StampLin varchar(50)); CREATE TABLE ex_SerialStamps (StampLin varchar(50), Serial varchar(50))", out sMsg);
+            if (sMsg != "") Console.WriteLine(sMsg);
             try
             {
                 // Agrupa on no picks hands back the empty grouped table, whose columns are a pick's.
