@@ -13,12 +13,14 @@ namespace Primavera9
         /// <summary>
         /// Creates the ERP object and opens the company session. Returns false with a message
         /// prefixed by the failing stage, so callers can tell creation errors from login errors.
+        /// Any session already open is closed first.
         /// </summary>
         public static bool pInitAPI(out string sMsg)
         {
             sMsg = "";
             try
             {
+                pDisposeAPI();
                 PrimaveraApp = new Interop.ErpBS900.ErpBS();
 
             }
@@ -65,14 +67,15 @@ namespace Primavera9
             return true;
         }
         /// <summary>
-        /// Opens a fresh session and prints a sales document; it replaces the shared ERP object
-        /// without closing any session already open on it.
+        /// Closes any session already open, then opens a fresh session and prints a sales document;
+        /// the printing session stays open until pDisposeAPI.
         /// </summary>
         public static bool Imprime(string doc, string serie, int num, string filial, short copias, string report, out string sMsg)
         {
             sMsg = "";
             try
             {
+                pDisposeAPI();
                 PrimaveraApp = new Interop.ErpBS900.ErpBS();
 
             }

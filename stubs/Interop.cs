@@ -49,6 +49,7 @@ namespace Interop.ErpBS900
 
         public void FechaEmpresaTrabalho()
         {
+            if (sEmpresaAberta != "") Console.WriteLine("ERP: empresa " + sEmpresaAberta + " fechada");
             sEmpresaAberta = "";
         }
     }

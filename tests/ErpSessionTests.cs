@@ -39,7 +39,13 @@ namespace Primavera9Tests
         {
             string sMsg = null;
             bool bOk = false;
-            string sSaida = sConsola(() => bOk = Primavera9.Primavera9.pInitAPI(out sMsg));
+            string sSaida = sConsola(() =>
+            {
+                Primavera9.Primavera9.pInitAPI(out sMsg);
+                bOk = Primavera9.Primavera9.pInitAPI(out sMsg);
+                Primavera9.Primavera9.pDisposeAPI();
+            });
+            Assert.Equal(2, sSaida.Split("fechada").Length - 1);
             Assert.True(bOk);
             Assert.Equal("", sMsg);
             Assert.Contains("DEMO", sSaida);
@@ -68,8 +74,14 @@ namespace Primavera9Tests
             cAppUtils.LOGFILE = Path.GetTempFileName();
             string sMsg = null;
             bool bOk = false;
-            string sSaida = sConsola(() => bOk = Primavera9.Primavera9.Imprime("FA", "A", 7, "000", 2, "MAPA01", out sMsg));
-            Primavera9.Primavera9.pDisposeAPI();
+            string sSaida = sConsola(() =>
+            {
+                Primavera9.Primavera9.pInitAPI(out sMsg);
+                bOk = Primavera9.Primavera9.Imprime("FA", "A", 7, "000", 2, "MAPA01", out sMsg);
+                Primavera9.Primavera9.pDisposeAPI();
+            });
+            // The session opened before printing is closed, not left behind the printing one.
+            Assert.Equal(2, sSaida.Split("fechada").Length - 1);
             Assert.True(bOk);
             Assert.Equal("", sMsg);
             Assert.Contains("FA A/7 filial 000, 2 cópia(s), mapa MAPA01", sSaida);
