@@ -31,30 +31,28 @@ namespace Primavera9
             }
             try
             {
-                string umpresa = KappsUtils.cAppUtils.CODIGO_EMPRESA;
+                string empresa = KappsUtils.cAppUtils.CODIGO_EMPRESA;
                 string utilizador = KappsUtils.cAppUtils.UTILIZADOR_ERP;
                 string password = KappsUtils.cAppUtils.PASSWORD_ERP;
-                Interop.StdBE900.StdBETransaccao ptrPlataforma = null;
-                string umdb = KappsUtils.cAppUtils.BDSISTEMA;
+                Interop.StdBE900.StdBETransaccao transaccao = null;
+                string bdSistema = KappsUtils.cAppUtils.BDSISTEMA;
                 // An empty system database name is replaced by "DEFAULT" before the session is
                 // opened.
-                if (umdb == "") umdb = "DEFAULT";
-                bool umaccess = true;
-                Interop.StdBE900.EnumTipoPlataforma phcpl = new Interop.StdBE900.EnumTipoPlataforma();
-                phcpl = Interop.StdBE900.EnumTipoPlataforma.tpProfissional;
+                if (bdSistema == "") bdSistema = "DEFAULT";
+                bool acesso = true;
                 // Platform setting 1 opens the professional edition with values passed by value;
                 // any other setting opens the enterprise edition, whose call takes the same values
                 // by reference.
-                if (KappsUtils.cAppUtils.iPlataforma.ToString() == "1")
+                if (KappsUtils.cAppUtils.iPlataforma == 1)
                 {
                     PrimaveraApp.AbreEmpresaTrabalho(
-                        phcpl, umpresa, utilizador, password, ptrPlataforma, umdb, umaccess
+                        Interop.StdBE900.EnumTipoPlataforma.tpProfissional, empresa, utilizador, password, transaccao, bdSistema, acesso
                    );
                 }
                 else
                 {
                     PrimaveraApp.AbreEmpresaTrabalho(
-                    Interop.StdBE900.EnumTipoPlataforma.tpEmpresarial, ref umpresa, ref utilizador, ref password, ptrPlataforma, ref umdb, ref umaccess
+                    Interop.StdBE900.EnumTipoPlataforma.tpEmpresarial, ref empresa, ref utilizador, ref password, transaccao, ref bdSistema, ref acesso
                     );
                 }
 
@@ -87,31 +85,29 @@ namespace Primavera9
 
             try
             {
-                string umpresa = KappsUtils.cAppUtils.CODIGO_EMPRESA;
+                string empresa = KappsUtils.cAppUtils.CODIGO_EMPRESA;
                 string utilizador = KappsUtils.cAppUtils.UTILIZADOR_ERP;
                 string password = KappsUtils.cAppUtils.PASSWORD_ERP;
-                Interop.StdBE900.StdBETransaccao ptrPlataforma = null;
-                string umdb = KappsUtils.cAppUtils.BDSISTEMA;
+                Interop.StdBE900.StdBETransaccao transaccao = null;
+                string bdSistema = KappsUtils.cAppUtils.BDSISTEMA;
 
-                if (umdb == "") umdb = "DEFAULT";
-                bool umaccess = true;
-                Interop.StdBE900.EnumTipoPlataforma phcpl = new Interop.StdBE900.EnumTipoPlataforma();
-                phcpl = Interop.StdBE900.EnumTipoPlataforma.tpProfissional;
+                if (bdSistema == "") bdSistema = "DEFAULT";
+                bool acesso = true;
 
 
                 string sErro;
 
 
-                if (KappsUtils.cAppUtils.iPlataforma.ToString() == "1")
+                if (KappsUtils.cAppUtils.iPlataforma == 1)
                 {
                     PrimaveraApp.AbreEmpresaTrabalho(
-                        phcpl, umpresa, utilizador, password, ptrPlataforma, umdb, umaccess
+                        Interop.StdBE900.EnumTipoPlataforma.tpProfissional, empresa, utilizador, password, transaccao, bdSistema, acesso
                    );
                 }
                 else
                 {
                     PrimaveraApp.AbreEmpresaTrabalho(
-                    Interop.StdBE900.EnumTipoPlataforma.tpEmpresarial, ref umpresa, ref utilizador, ref password, ptrPlataforma, ref umdb, ref umaccess
+                    Interop.StdBE900.EnumTipoPlataforma.tpEmpresarial, ref empresa, ref utilizador, ref password, transaccao, ref bdSistema, ref acesso
                     );    
                 }
                 KappsUtils.cAppUtils.AddLog("Debug", "A imprimir o documento via iniapi", 1, out sErro, false);
