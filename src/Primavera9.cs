@@ -153,15 +153,15 @@ namespace Primavera9
             {
                 // The process type decides whether the sales table is searched at all; only a
                 // process whose type reads exactly "STORE IN" skips it.
-                string corey = "SELECT TypeID FROM u_Kapps_Processes WHERE ProcessId=" + KappsUtils.cAppUtils.sProcessIDSelecionado;
+                string sqlProcesso = "SELECT TypeID FROM u_Kapps_Processes WHERE ProcessId=" + KappsUtils.cAppUtils.sProcessIDSelecionado;
                 bool bStoreOut = true;
-                DataTable dtRes = KappsUtils.cDatabase.ERP_RunQryWithResult(corey, out sMsg);
+                DataTable dtRes = KappsUtils.cDatabase.ERP_RunQryWithResult(sqlProcesso, out sMsg);
                 if (dtRes != null && dtRes.Rows.Count > 0)
                 {
-                    DataRow drVA = dtRes.Rows[0];
-                    if (drVA != null)
+                    DataRow drProcesso = dtRes.Rows[0];
+                    if (drProcesso != null)
                     {
-                        if (drVA[0].ToString() == "STORE IN")
+                        if (drProcesso[0].ToString() == "STORE IN")
                         {
                             bStoreOut = false;
                         }
