@@ -249,7 +249,7 @@ namespace Primavera9
         /// numbers to the surviving line's stamp. Search is linear over the rows built so far, so
         /// cost grows with the square of the input row count.
         /// </summary>
-        public static DataTable Agrupa(DataTable dtORIGINAL, string sTabelaTemporariaAllStamps2, string sTabelaTemporariaSerialStamps)
+        public static DataTable Agrupa(DataTable dtORIGINAL, string sTabelaTemporariaAllStamps, string sTabelaTemporariaSerialStamps)
         {
             string StampLin, newStampLin;
             //agrupar as linhas iguais no stock
@@ -288,7 +288,7 @@ namespace Primavera9
                 newStampLin = StampLin;
                 // Every original stamp goes into the temporary table, merged or not, so the full
                 // set of picked lines stays traceable after grouping.
-                KappsUtils.cAppUtils.InsereStampTabelaTemporaria(StampLin, sTabelaTemporariaAllStamps2);
+                KappsUtils.cAppUtils.InsereStampTabelaTemporaria(StampLin, sTabelaTemporariaAllStamps);
                 foundRow = false;
                 foreach (DataRow drNovo in dtNovo.Rows)
                 {
